@@ -1,0 +1,76 @@
+using CloudNimble.BlazorEssentials.ViewModels;
+using CloudNimble.EasyAF.Core;
+using GarroLio.Lunar.Core.Models;
+using GarroLio.LunarMint.Blazor.Client.ViewModels;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.SignalR.Client;
+using Nethereum.Contracts;
+using Nethereum.Hex.HexTypes;
+using Nethereum.RPC.Eth.DTOs;
+using System;
+using System.Numerics;
+using System.Text.Json;
+using System.Threading.Tasks;
+using System.Timers;
+
+namespace GarroLio.LunarMint.Blazor.Client.Shared
+{
+    public partial class Countdown : ComponentBase
+    {
+        [Inject] private NavigationManager navigationManager { get; set; }
+        /// <summary>
+        /// Static, so every Countdown instance shares one timer; a new instance replaces it in
+        /// OnInitializedAsync.
+        /// </summary>
+        static Timer timer;
+
+        AssetSaleSummary tokenSaleStatus;
+        /// <summary>
+        /// Setting the status starts the timer only when it needs one and stops it otherwise,
+        /// including when the value is null.
+        /// </summary>
+        [Parameter]
+        public AssetSaleSummary Status { 
+            get { return tokenSaleStatus; }
+            set
+            {
+                tokenSaleStatus = value;
+                if (value != null && value.RequiresTimer)
+                {
+                    timer?.Start();
+                }
+                else
+                {
+                    timer?.Stop();
+                }
+            }
+        }
+
+        [Parameter]
+        public Action CountdownExpiredAction { get; set; }
+
+        /// <summary>
+        /// Runs on a timer thread, so the re-render goes through InvokeAsync; once NextDate has
+        /// passed it calls the expiry action once and disposes the timer.
+        /// </summary>
+        public void CountDownTimer(object source, ElapsedEventArgs e)
+        {
+            InvokeAsync(StateHasChanged);
+            if (Status?.NextDate < DateTimeOffset.UtcNow)
+            {
+                CountdownExpiredAction?.Invoke();
+                timer.Dispose();
+            }
+        }
+
+        protected override async Task OnInitializedAsync()
+        {
+            // Ticks every second to refresh the humanized countdown text.
+            timer = new System.Timers.Timer(1000);
+            timer.Elapsed += CountDownTimer;
+            timer.Enabled = true;
+        }
+
+    }
+}

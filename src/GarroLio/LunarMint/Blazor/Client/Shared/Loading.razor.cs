@@ -1,0 +1,9 @@
+using Microsoft.AspNetCore.Components;
+
+namespace GarroLio.LunarMint.Blazor.Client.Shared
+{
+    public partial class Loading : ComponentBase
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+using Microsoft.AspNetCore.Components;
+
+namespace GarroLio.LunarMint.Blazor.Client.Shared
+{
+    public partial class MintStateErrorPanel : MintStatePanelBase
+    {
+
+
+    }
+}
