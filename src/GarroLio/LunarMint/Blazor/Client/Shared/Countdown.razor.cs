@@ -1,4 +1,3 @@
-using CloudNimble.BlazorEssentials.ViewModels;
 using CloudNimble.EasyAF.Core;
 using GarroLio.Lunar.Core.Models;
 using GarroLio.LunarMint.Blazor.Client.ViewModels;

@@ -1,7 +1,5 @@
 using CloudNimble.BlazorEssentials;
-using CloudNimble.BlazorEssentials.Utilities;
 using GarroLio.Lunar.Core.Models;
-using GarroLio.Lunar.Core.Utilities;
 using GarroLio.LunarMint.Blazor.Client.ViewModels;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

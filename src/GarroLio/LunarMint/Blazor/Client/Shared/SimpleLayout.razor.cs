@@ -13,7 +13,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Nethereum.Util;
 using GarroLio.LunarMint.Blazor.Client.ViewModels;
-using GarroLio.Lunar.Core.Utilities;
 using Microsoft.AspNetCore.SignalR.Client;
 
 namespace GarroLio.LunarMint.Blazor.Client.Shared

@@ -12,7 +12,6 @@ using CloudNimble.BlazorEssentials;
 using CloudNimble.EasyAF.Configuration;
 using CloudNimble.EasyAF.Core;
 using Humanizer;
-using GarroLio.Lunar.Core.Contexts;
 using GarroLio.LunarMint.Blazor.Client.Models;
 using GarroLio.LunarMint.Blazor.Client.Services;
 using MetaMask.Blazor;

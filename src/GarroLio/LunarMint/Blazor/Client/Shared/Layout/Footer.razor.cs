@@ -1,4 +1,3 @@
-using CloudNimble.BlazorEssentials.ViewModels;
 using GarroLio.LunarMint.Blazor.Client.ViewModels;
 using Microsoft.AspNetCore.Components;
 

@@ -1,10 +1,8 @@
-using CloudNimble.BlazorEssentials.ViewModels;
 using GarroLio.LunarMint.Blazor.Client.ViewModels;
 using Microsoft.AspNetCore.Components;
 using System.Threading.Tasks;
 
 using CloudNimble.BlazorEssentials;
-using CloudNimble.EasyAF;
 using CloudNimble.EasyAF.Core;
 namespace GarroLio.LunarMint.Blazor.Client.Shared.Layout
 {

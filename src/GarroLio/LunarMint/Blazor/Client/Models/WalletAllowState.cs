@@ -1,0 +1,9 @@
+namespace GarroLio.LunarMint.Blazor.Client.Models
+{
+    public enum WalletAllowState
+    {
+        Unknown,
+        Allowed,
+        NotAllowed
+    }
+}
