@@ -4,6 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 [ -x stubs/node_modules/.bin/ganache ] || npm ci --prefix stubs --no-audit --no-fund
+# Bootstrap's stylesheet, from npm, beside the client's own static files.
+install -D -m 644 stubs/node_modules/bootstrap/dist/css/bootstrap.min.css src/GarroLio/LunarMint/Blazor/Client/wwwroot/css/bootstrap.min.css
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 stubs/node_modules/.bin/ganache --server.host 127.0.0.1 --server.port 8545 --chain.chainId 1337 --wallet.deterministic --logging.quiet &
 dotnet run --project stubs/hub -- "$@" &

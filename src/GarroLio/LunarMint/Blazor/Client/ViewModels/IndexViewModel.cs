@@ -262,6 +262,7 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 
 			HubConnection.On<Guid>("NftsReserved", (transactionId) =>
 			{
+				MintProgress.AdditionalDetails = QuantityRequested.ToString();
 				MintState = MintState.NftsReserved;
 				SubmitDeposit(transactionId, QuantityRequested, CurrentWalletStatus.EstimatedGas);
 			});
@@ -384,7 +385,7 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 						MintState.DepositTransactionAcknowledged => MintProgress.AdditionalDetails switch
 						{
 							"4" => $"BlazarChain has started watching the {this.AppState.AssetCollectionChain.ChainNetwork.DisplayName} for your deposit. The rest of the process from here will usually take 2-3 minutes.",
-							_ => $"BlazarChain is continuing to watch the {this.AppState.AssetCollectionChain.ChainNetwork.DisplayName} for your deposit. We will wait {(MintProgress.AdditionalDetails == "1" ? "" : "up to ")}{MintProgress.AdditionalDetails} more {"times".ToQuantity(int.Parse(MintProgress.AdditionalDetails))}."
+							_ => $"BlazarChain is continuing to watch the {this.AppState.AssetCollectionChain.ChainNetwork.DisplayName} for your deposit. We will wait {(MintProgress.AdditionalDetails == "1" ? "" : "up to ")}{MintProgress.AdditionalDetails} more {"times".ToQuantity(int.Parse(MintProgress.AdditionalDetails), ShowQuantityAs.None)}."
 						},
 						MintState.DepositMined => $"The first {this.AppState.AssetCollectionChain.ChainNetwork.DisplayName} node has mined your deposit. Waiting for validation...",
 						MintState.DepositVerified => $"Your deposit has been mined by enough nodes to be considered valid. Preparing to queue your {this.AppState.AssetCollectionChain.AssetCollection.DisplayName} airdrop.",
@@ -392,7 +393,7 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 						MintState.MintTransactionAcknowledged => MintProgress.AdditionalDetails switch
 						{
 							"4" => $"BlazarChain has started processing your {this.AppState.AssetCollectionChain.AssetCollection.DisplayName} airdrop.",
-							_ => $"BlazarChain has restarted processing your {this.AppState.AssetCollectionChain.AssetCollection.DisplayName} airdrop. We will wait {(MintProgress.AdditionalDetails == "1" ? "" : "up to ")}{MintProgress.AdditionalDetails} more {"times".ToQuantity(int.Parse(MintProgress.AdditionalDetails))}."
+							_ => $"BlazarChain has restarted processing your {this.AppState.AssetCollectionChain.AssetCollection.DisplayName} airdrop. We will wait {(MintProgress.AdditionalDetails == "1" ? "" : "up to ")}{MintProgress.AdditionalDetails} more {"times".ToQuantity(int.Parse(MintProgress.AdditionalDetails), ShowQuantityAs.None)}."
 						},
 						MintState.MintTransactionLogged => $"We're telling BlazarChain to watch the {this.AppState.AssetCollectionChain.ChainNetwork.DisplayName} for your airdrop.",
 						MintState.MintMined => $"The first {this.AppState.AssetCollectionChain.ChainNetwork.DisplayName} node has mined your {this.AppState.AssetCollectionChain.AssetCollection.DisplayName} airdrop. Waiting for validation...",
@@ -412,7 +413,7 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 						MintState.DepositTransactionLoggingFailed => $"BlazarChain did not like something about the Deposit. {discordInstructions}",
 						MintState.MintFailed => $"Your NFTs failed to mint. The blockchain returned: '{MintProgress.AdditionalDetails}'. {discordInstructions}",
 						MintState.BlockchainUnavailable => $"Lunar BlazarChain is working, but the {this.AppState.AssetCollectionChain.ChainNetwork.DisplayName} is not responding to our requests. Please try refreshing the page in a few minutes.",
-						MintState.TransactionComplete => $"You've successfully minted {TokensReceived.Count} {this.AppState.AssetCollectionChain.AssetCollection.DisplayName.Singularize()} {"NFTs".ToQuantity(TokensReceived.Count)}!",
+						MintState.TransactionComplete => $"You've successfully minted {TokensReceived.Count} {this.AppState.AssetCollectionChain.AssetCollection.DisplayName.Singularize()} {"NFTs".ToQuantity(TokensReceived.Count, ShowQuantityAs.None)}!",
 						_ => ""
 					};
 
@@ -442,6 +443,7 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 						MintState.MintMined => Severity.Progress,
 						MintState.MintVerified => Severity.Progress,
 						MintState.TokenIssued => Severity.Progress,
+						MintState.TransactionComplete => Severity.Info,
 						MintState.UserRegistrationFailed => Severity.Error,
 						MintState.MetaMaskNotInstalled => Severity.Error,
 						MintState.MetaMaskConnectionRejected => Severity.Error,
