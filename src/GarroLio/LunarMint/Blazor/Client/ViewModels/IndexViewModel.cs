@@ -554,7 +554,8 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 				return;
 			}
 
-			//trigger a state change update
+			// The wallet's own state comes back; the balance check keeps it when the balance is unchanged.
+			MintState = CurrentWalletStatus.LastMintState;
 			GetWalletBalance();
 		}
 
