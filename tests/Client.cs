@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -76,13 +77,22 @@ namespace GarroLio.LunarMint.Blazor.Client.Tests
             await Until(expected);
         }
 
+        /// <summary>
+        /// Waits for a state change to <paramref name="state"/>. The view model's own handler,
+        /// subscribed first, has built the progress text by the time this one runs.
+        /// </summary>
         public async Task Until(MintState state, int seconds = 20)
         {
-            for (var waited = 0; ViewModel.MintState != state; waited += 50)
+            var reached = new TaskCompletionSource();
+            PropertyChangedEventHandler handler = (_, _) => { if (ViewModel.MintState == state) reached.TrySetResult(); };
+            ViewModel.PropertyChanged += handler;
+            if (ViewModel.MintState == state)
             {
-                Assert.True(waited < seconds * 1000, $"Waited for {state}, still at {ViewModel.MintState}: {ViewModel.MintProgress.DisplayText}");
-                await Task.Delay(50);
+                reached.TrySetResult();
             }
+            var finished = await Task.WhenAny(reached.Task, Task.Delay(seconds * 1000));
+            ViewModel.PropertyChanged -= handler;
+            Assert.True(finished == reached.Task, $"Waited for {state}, still at {ViewModel.MintState}: {ViewModel.MintProgress.DisplayText}");
         }
 
         public async ValueTask DisposeAsync()
