@@ -87,17 +87,8 @@ namespace CloudNimble.BlazorEssentials
     {
         public TAppState AppState { get; }
 
-        public TConfiguration Configuration { get; }
-
-        public IHttpClientFactory HttpClientFactory { get; }
-
-        public NavigationManager NavigationManager { get; }
-
         public ViewModelBase(NavigationManager navigationManager, IHttpClientFactory httpClientFactory, TConfiguration configuration, TAppState appState)
         {
-            NavigationManager = navigationManager;
-            HttpClientFactory = httpClientFactory;
-            Configuration = configuration;
             AppState = appState;
         }
 

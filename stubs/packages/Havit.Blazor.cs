@@ -9,14 +9,7 @@ namespace Havit.Blazor.Components.Web.Bootstrap
     public enum ThemeColor
     {
         None,
-        Primary,
-        Secondary,
-        Success,
-        Danger,
-        Warning,
-        Info,
-        Light,
-        Dark
+        Primary
     }
 
     public class HxProgress : ComponentBase
