@@ -3,6 +3,7 @@
 # stand-in, then runs the tests. Stop ./start.sh first: the tests use the same addresses.
 set -euo pipefail
 cd "$(dirname "$0")"
+if curl -s -o /dev/null http://127.0.0.1:5100/; then echo "127.0.0.1:5100 is in use: stop ./start.sh first." >&2; exit 1; fi
 npm ci --prefix stubs --no-audit --no-fund >/dev/null
 trap 'kill $(jobs -p) 2>/dev/null || true' EXIT
 stubs/node_modules/.bin/ganache --server.host 127.0.0.1 --server.port 8545 --chain.chainId 1337 --wallet.deterministic --logging.quiet >/dev/null &
