@@ -15,14 +15,14 @@ using System.Timers;
 
 namespace GarroLio.LunarMint.Blazor.Client.Shared
 {
-    public partial class Countdown : ComponentBase
+    public partial class Countdown : ComponentBase, IDisposable
     {
         [Inject] private NavigationManager navigationManager { get; set; }
         /// <summary>
-        /// Static, so every Countdown instance shares one timer; a new instance replaces it in
-        /// OnInitializedAsync.
+        /// Each Countdown has its own timer, made in OnInitializedAsync and disposed with the
+        /// component.
         /// </summary>
-        static Timer timer;
+        Timer timer;
 
         AssetSaleSummary tokenSaleStatus;
         /// <summary>
@@ -69,6 +69,11 @@ namespace GarroLio.LunarMint.Blazor.Client.Shared
             timer = new System.Timers.Timer(1000);
             timer.Elapsed += CountDownTimer;
             timer.Enabled = true;
+        }
+
+        public void Dispose()
+        {
+            timer?.Dispose();
         }
 
     }
