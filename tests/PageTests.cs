@@ -1,7 +1,9 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Bunit;
 using GarroLio.Lunar.Core.Models;
+using GarroLio.LunarMint.Blazor.Client.Shared;
 using IndexPage = GarroLio.LunarMint.Blazor.Client.Pages.Index;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -44,6 +46,19 @@ namespace GarroLio.LunarMint.Blazor.Client.Tests
             page.WaitForAssertion(() => Assert.Contains("starts in 1 second.", page.Markup), TimeSpan.FromSeconds(3));
             page.WaitForAssertion(() => Assert.Contains("Connect", page.Markup), TimeSpan.FromSeconds(10));
             Assert.NotNull(client.AppState.CurrentSale);
+        }
+
+        [Fact]
+        public void CountdownRunsAgainWhenTheReloadedSaleIsPostponed()
+        {
+            using var expired = new SemaphoreSlim(0);
+            var countdown = Render<Countdown>(ps => ps
+                .Add(p => p.Status, new AssetSaleSummary { DisplayName = "Meteorite Shower", NextDate = DateTimeOffset.UtcNow, RequiresTimer = true })
+                .Add(p => p.CountdownExpiredAction, () => expired.Release()));
+            Assert.True(expired.Wait(TimeSpan.FromSeconds(3)));
+
+            countdown.Render(ps => ps.Add(p => p.Status, new AssetSaleSummary { DisplayName = "Meteorite Shower", NextDate = DateTimeOffset.UtcNow.AddSeconds(1), RequiresTimer = true }));
+            Assert.True(expired.Wait(TimeSpan.FromSeconds(4)));
         }
     }
 }

@@ -51,7 +51,8 @@ namespace GarroLio.LunarMint.Blazor.Client.Shared
 
         /// <summary>
         /// Runs on a timer thread, so the re-render goes through InvokeAsync; once NextDate has
-        /// passed it calls the expiry action once and disposes the timer.
+        /// passed it calls the expiry action once and stops the timer; a later status that needs
+        /// a timer starts it again.
         /// </summary>
         public void CountDownTimer(object source, ElapsedEventArgs e)
         {
@@ -59,7 +60,7 @@ namespace GarroLio.LunarMint.Blazor.Client.Shared
             if (Status?.NextDate < DateTimeOffset.UtcNow)
             {
                 CountdownExpiredAction?.Invoke();
-                timer.Dispose();
+                timer.Stop();
             }
         }
 
