@@ -66,10 +66,10 @@ namespace GarroLio.LunarMint.Blazor.Client.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            // Ticks every second to refresh the humanized countdown text.
+            // Ticks every second to refresh the humanized countdown text, only when the status needs a timer.
             timer = new System.Timers.Timer(1000);
             timer.Elapsed += CountDownTimer;
-            timer.Enabled = true;
+            timer.Enabled = Status != null && Status.RequiresTimer;
         }
 
         public void Dispose()
