@@ -689,7 +689,8 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 
 		internal async Task CalculateNftsPossibleFromBalance()
 		{
-			// A failure anywhere below ends in NftCalculationFailed.
+			// A failure below ends in NftCalculationFailed; a node that does not answer the gas
+			// estimate ends in BlockchainUnavailable.
 			MintState = MintState.NftCalculationStarted;
 
 			try
@@ -718,11 +719,13 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 					{
 						Console.WriteLine(rpcEx1.Message);
 						MintState = MintState.BlockchainUnavailable;
+						return;
 					}
 					catch (RpcClientUnknownException rpcEx2)
 					{
 						Console.WriteLine(rpcEx2.Message);
 						MintState = MintState.BlockchainUnavailable;
+						return;
 					}
 					catch (Exception ex)
 					{
