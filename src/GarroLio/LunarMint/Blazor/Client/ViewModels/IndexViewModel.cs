@@ -406,7 +406,7 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 						MintState.WalletNotAllowlisted => $"This wallet is not on the Allowlist (Whitelist) for this sale. Maybe try another account?",
 						MintState.WalletCanMintFailed => $"{MintProgress.AdditionalDetails} {discordInstructions}",
 						MintState.WalletAllocationLimitReached => $"You've minted all the {this.AppState.AssetCollectionChain.AssetCollection.DisplayName.Singularize()} NFTs you can from this wallet. Congrats! Head to our supported marketplaces to snag more on the secondary market.",
-						MintState.BalanceInsufficient => $"You’ll need {CurrentWalletStatus.BalanceVerifiedDetails.AdditionalCryptoNeededForMax} more {CurrentWalletStatus.BalanceVerifiedDetails.ShortName} for this transaction.",
+						MintState.BalanceInsufficient => $"You’ll need {CurrentWalletStatus.BalanceVerifiedDetails?.AdditionalCryptoNeededForMax} more {CurrentWalletStatus.BalanceVerifiedDetails?.ShortName} for this transaction.",
 						MintState.NftCalculationFailed => $"Could not calculate the number of NFTs you're allowed to buy. {discordInstructions}",
 						MintState.NftReservationFailed => $"{MintProgress.AdditionalDetails} {discordInstructions}",
 						MintState.DepositTransactionFailed => "The deposit request failed. Please refresh the page and try again.",
