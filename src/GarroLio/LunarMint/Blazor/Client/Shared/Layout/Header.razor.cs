@@ -1,12 +1,14 @@
 using GarroLio.LunarMint.Blazor.Client.ViewModels;
 using Microsoft.AspNetCore.Components;
+using System;
+using System.ComponentModel;
 using System.Threading.Tasks;
 
 using CloudNimble.BlazorEssentials;
 using CloudNimble.EasyAF.Core;
 namespace GarroLio.LunarMint.Blazor.Client.Shared.Layout
 {
-    public partial class Header : ComponentBase
+    public partial class Header : ComponentBase, IDisposable
     {
 
         [Inject] private LunarAppState appState { get; set; }
@@ -17,12 +19,14 @@ namespace GarroLio.LunarMint.Blazor.Client.Shared.Layout
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            appState.PropertyChanged += (_, __) => StateHasChanged();
+            appState.PropertyChanged += AppState_PropertyChanged;
         }
+
+        private void AppState_PropertyChanged(object sender, PropertyChangedEventArgs e) => StateHasChanged();
 
         public void Dispose()
         {
-            appState.PropertyChanged -= (_, __) => StateHasChanged();
+            appState.PropertyChanged -= AppState_PropertyChanged;
         }
 
     }
