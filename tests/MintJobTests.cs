@@ -67,6 +67,9 @@ namespace GarroLio.LunarMint.Blazor.Client.Tests
             Assert.Equal(Severity.Info, viewModel.MintProgress.Severity);
             Assert.Equal("You've successfully minted 2 Lunar Meteorite NFTs!", viewModel.MintProgress.DisplayText);
             Assert.NotNull(viewModel.TokenSupply);
+
+            await client.Mint(1);
+            Assert.Equal("You've successfully minted 1 Lunar Meteorite NFT!", viewModel.MintProgress.DisplayText);
         }
 
         [Fact]

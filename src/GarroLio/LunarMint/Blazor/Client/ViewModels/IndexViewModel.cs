@@ -683,6 +683,7 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 
 		public async Task InitiateDepositTransaction()
 		{
+			TokensReceived.Clear();
 			HubConnection.InvokeAsync("ClientReserveNfts", CurrentWalletStatus.Address, QuantityRequested);
 			MintState = MintState.NftReservationInitiated;
 		}
