@@ -66,7 +66,8 @@ namespace GarroLio.LunarMint.Blazor.Client.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            // Ticks every second to refresh the humanized countdown text, only when the status needs a timer.
+            // Ticks every second to refresh the humanized countdown text, only when the status
+            // needs a timer.
             timer = new System.Timers.Timer(1000);
             timer.Elapsed += CountDownTimer;
             timer.Enabled = Status != null && Status.RequiresTimer;
