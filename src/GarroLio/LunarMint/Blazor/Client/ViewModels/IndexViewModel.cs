@@ -705,7 +705,7 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 				// The contract is only asked for a gas estimate when the balance exceeds one mint
 				// price plus twice the fallback gas value. Otherwise the fallback value is used
 				// directly.
-				if (CurrentWalletStatus.Balance > MintPriceInWei + (BigInteger)new HexBigInteger("0x7a36") + (BigInteger)new HexBigInteger("0x7a36"))
+				if (CurrentWalletStatus.Balance > MintPriceInWei + new HexBigInteger("0x7a36") + new HexBigInteger("0x7a36"))
 				{
 					try
 					{
