@@ -700,19 +700,19 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 				var web3 = Web3Factory.Create(AppState.AssetCollectionChain.ChainNetwork.PrimaryRpcUrl);
 				var depositHandler = web3.Eth.GetContractTransactionHandler<NethereumFunctions.DepositFunction>();
 
-				BigInteger MintPriceInWei = Web3.Convert.ToWei(new BigDecimal(AppState.CurrentSale.MintPrice.Value, false));
+				BigInteger mintPriceInWei = Web3.Convert.ToWei(new BigDecimal(AppState.CurrentSale.MintPrice.Value, false));
 
 				// The contract is only asked for a gas estimate when the balance exceeds one mint
 				// price plus twice the fallback gas value. Otherwise the fallback value is used
 				// directly.
-				if (CurrentWalletStatus.Balance > MintPriceInWei + new HexBigInteger("0x7a36") + new HexBigInteger("0x7a36"))
+				if (CurrentWalletStatus.Balance > mintPriceInWei + new HexBigInteger("0x7a36") + new HexBigInteger("0x7a36"))
 				{
 					try
 					{
 						NethereumFunctions.DepositFunction deposit = new NethereumFunctions.DepositFunction()
 						{
 							FromAddress = CurrentWalletStatus.Address,
-							AmountToSend = MintPriceInWei
+							AmountToSend = mintPriceInWei
 						};
 						depositGasEstimate = await depositHandler.EstimateGasAsync(AppState.AssetCollectionChain.ContractAddress, deposit);
 					}
@@ -746,7 +746,7 @@ namespace GarroLio.LunarMint.Blazor.Client.ViewModels
 				var details = new BalanceVerifiedDetails(AppState.AssetCollectionChain.ChainNetwork.ShortName,
 																					AppState.CurrentSale.MaxPurchasePerWallet,
 																					CurrentWalletStatus.Balance,
-																					MintPriceInWei,
+																					mintPriceInWei,
 																					CurrentWalletStatus.EstimatedGas,
 																					CurrentWalletStatus.TokensAllowed);
 				// The shortfall is computed for the current quantity right away, so it can be
